@@ -16,5 +16,10 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout
         /// Order UUID attribute
         /// </summary>
         public static string OrderUUId => "SezzleHostedCheckoutOrderUUID";
+
+        /// <summary>
+        /// Name of the payment info view component
+        /// </summary>
+        public const string PaymentViewComponentName = "SezzleHostedCheckoutPayment";
     }
 }

@@ -286,7 +286,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout
                 },
                 OrderDetails = new OrderPayload
                 {
-                    Intent = _sezzleHostedCheckoutSettings.TransactMode == TransactMode.Authorize ? "AUTH" : "AUTH_CAPTURE",
+                    Intent = _sezzleHostedCheckoutSettings.TransactMode == TransactMode.Authorize ? "AUTH" : "CAPTURE",
                     ReferenceId = $"{order.OrderGuid}",
                     OrderDescription = store.Name,
                     RequiresShippingInfo = order.ShippingStatus != ShippingStatus.ShippingNotRequired,
@@ -555,7 +555,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout
         /// </summary>
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/SezzleHostedCheckout/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/SezzleHostedCheckoutSettings/Configure";
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using MelveVo.Plugin.Payments.SezzleHostedCheckout.Domain;
 using MelveVo.Plugin.Payments.SezzleHostedCheckout.Extentions;
 using MelveVo.Plugin.Payments.SezzleHostedCheckout.Models;
 using Microsoft.AspNetCore.Mvc;
@@ -7,6 +8,7 @@ using Nop.Core.Domain.Stores;
 using Nop.Core.Domain.Tax;
 using Nop.Services.Orders;
 using Nop.Web.Framework.Components;
+using Nop.Web.Framework.Infrastructure;
 
 namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
 {
@@ -55,9 +57,9 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
             if (string.IsNullOrWhiteSpace(sezzleHostedCheckoutSettings.MerchantId))
                 return Content("");
 
-            if (widgetZone.Equals("scripts_end"))
+            if (widgetZone.Equals(PublicWidgetZones.ContentBefore))
             {
-                var URL = sezzleHostedCheckoutSettings.CountryAPIMode == SezzleAPICountryMode.US
+                var URL = sezzleHostedCheckoutSettings.CountryAPIMode == CountryAPIMode.USA_CA
                     ? $"https://widget.sezzle.com/v1/javascript/price-widget?uuid={sezzleHostedCheckoutSettings.MerchantId}"
                     : $"https://widget-cert.sezzle.com/v1/javascript/price-widget?uuid={sezzleHostedCheckoutSettings.MerchantId}";
 
@@ -68,7 +70,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
                     MessageType = sezzleHostedCheckoutSettings.PromotionalMessageType.ToString(),
                 };
                 
-                return await base.ViewAsync("Components/PromotionalMessagingLibrary", model);
+                return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingLibrary.cshtml", model);
             }
 
             await DebugMessage($"InvokeAsync Sezzle {widgetZone}");
@@ -101,7 +103,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
                 model2.PageType = "Cart Total";
                 model2.Amount = orderTotal.Value.ConvertToCents();
 
-                return await base.ViewAsync("Components/PromotionalMessagingInfo", model2);
+                return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", model2);
             }
 
             if (additionalData == null)
@@ -129,7 +131,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
                     model2.PageType = "Product";
                     model2.Amount = productPrice.Value.ConvertToCents();
 
-                    return await base.ViewAsync("Components/PromotionalMessagingInfo", model2);
+                    return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", model2);
                 }
 
                 return Content("");
@@ -153,7 +155,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
                     model2.PageType = "Product";
                     model2.Amount = productPrice.Value.ConvertToCents();
 
-                    return await base.ViewAsync("Components/PromotionalMessagingInfo", model2);
+                    return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", model2);
                 }
 
                 return Content("");

@@ -1,3 +1,4 @@
+using MelveVo.Plugin.Payments.SezzleHostedCheckout.Domain;
 using MelveVo.Plugin.Payments.SezzleHostedCheckout.Extentions;
 using MelveVo.Plugin.Payments.SezzleHostedCheckout.Models;
 using MelveVo.Plugin.Payments.SezzleHostedCheckout.Payload;
@@ -53,7 +54,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
 
     private readonly ZENDATRALogger _zendatraLogger;
     private readonly bool _showDebugInfo;
-    protected string GetViewName(string viewname) => "./Plugins/Payments.SezzleHostedCheckout/Views/" + viewname + ".cshtml";
+    protected string GetViewName(string viewname) => PluginLog.Folder + "/Views/" + viewname + ".cshtml";
 
     public SezzleHostedCheckoutPaymentViewComponent(
         IAddressService addressService,
@@ -129,7 +130,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
             return await base.ViewAsync<PaymentInfoModel>(GetViewName("LicenseInformationPaymentInfo"), model);
         }
 
-        if (_settings.CreateOrderMode == CreateOrderMode.NotCreateOrder)
+        if (_settings.CreateOrderMode == CreateOrderMode.BeforePayment)
         {
             return await base.ViewAsync<PaymentInfoModel>(GetViewName("FraudWarningPaymentInfo"), model);
         }
@@ -158,8 +159,8 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
         var orderGuid = Guid.NewGuid();
         var store = await _storeContext.GetCurrentStoreAsync();
 
-        var confirmUrl = Url.RouteUrl(SezzleHostedCheckoutDefaults.ConfirmCallbackHandlerRoute, new { id = orderGuid.ToString() }, _webHelper.GetCurrentRequestProtocol());
-        var cancelUrl = Url.RouteUrl(SezzleHostedCheckoutDefaults.CancelCallbackHandlerRoute, new { id = orderGuid.ToString() }, _webHelper.GetCurrentRequestProtocol());
+        var confirmUrl = Url.RouteUrl(SezzleHostedCheckoutDefaults.ConfirmCallbackHandlerRoute, new { reference_id = orderGuid.ToString() }, _webHelper.GetCurrentRequestProtocol());
+        var cancelUrl = Url.RouteUrl(SezzleHostedCheckoutDefaults.CancelCallbackHandlerRoute, new { reference_id = orderGuid.ToString() }, _webHelper.GetCurrentRequestProtocol());
 
         var customer = await _workContext.GetCurrentCustomerAsync();
         var billingAddress = await _addressService.GetAddressByIdAsync(customer.BillingAddressId ?? 0);
@@ -223,7 +224,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
             orderItems.Add(new ItemPayload
             {
                 Name = "PaymentFee",
-                Sku = SezzleHostedCheckoutDefaults.SystemName + "_PaymentFee",
+                Sku = PluginLog.SystemName + "_PaymentFee",
                 Quantity = 1,
                 Price = new PricePayload
                 {
@@ -273,7 +274,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
             },
             OrderDetails = new OrderPayload
             {
-                Intent = (_settings.TransactMode == TransactMode.Authorized
+                Intent = (_settings.TransactMode == TransactMode.Authorize
                                             ? ("AUTH")
                                             : ("CAPTURE")),
                 ReferenceId = orderGuid.ToString(),
@@ -302,8 +303,8 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
         try
         {
             var response = await _sezzleHttpClient.GetCheckoutUrlAsync(orderPayload);
-            var checkoutUrl = response.checkoutUrl;
-            var uuid = response.uuid;
+            var checkoutUrl = response.CheckoutUrl;
+            var uuid = response.SessionUuid;
             model.CheckoutUrl = checkoutUrl;
             model.TermsOfServiceRequired = _orderSettings.TermsOfServiceOnOrderConfirmPage;
 

@@ -172,7 +172,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
             if (!_orderProcessingService.CanMarkOrderAsPaid(order))
                 return;
 
-            if (_sezzleHttpClientSettings.TransactMode == SezzleTransactModeOption.Authorize)
+            if (_sezzleHttpClientSettings.TransactMode == TransactMode.Authorize)
             {
                 order.AuthorizationTransactionId = sezzleOrder.Uuid;
                 await _orderService.UpdateOrderAsync(order);
@@ -528,7 +528,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
 
                 foreach (var error in placeOrderResult.Errors)
                 {
-                    resultModel.Warnings.Add($"{string.Format(PluginLocalizeResource.SezzleErrorMessage_OrderPlacementErrorFormat, error)}");
+                    resultModel.Warnings.Add($"{string.Format(await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_OrderPlacementErrorFormat), error)}");
 
                     scStringBuilder.AppendLine(string.Format("Error placing order: {0}", error));
                 }

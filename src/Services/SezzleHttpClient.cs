@@ -80,11 +80,11 @@ public class SezzleHttpClient
     }
 
     /// <summary>
-    /// Gets the order details from Sezzle for the specified reference ID.
+    /// Gets the order details from Sezzle for the specified order UUID.
     /// </summary>
     public async Task<ObtainOrderResponse?> GetOrderFromSezzleAsync(string referenceId)
     {
-        var url = $"{GetBaseApi(_sezzleHostedCheckoutSettings)}/v2/order/reference_id/{referenceId}";
+        var url = $"{GetBaseApi(_sezzleHostedCheckoutSettings)}/order/{referenceId}";
 
         var stringBuilder = new StringBuilder();
 
@@ -151,7 +151,7 @@ public class SezzleHttpClient
     public async Task<(string CheckoutUrl, string SessionUuid)> GetCheckoutUrlAsync(
         ObtainSessionRequest obtainSessionRequest)
     {
-        var url = $"{GetBaseApi(_sezzleHostedCheckoutSettings)}/v2/session";
+        var url = $"{GetBaseApi(_sezzleHostedCheckoutSettings)}/session";
 
         var stringBuilder = new StringBuilder();
 
@@ -218,7 +218,7 @@ public class SezzleHttpClient
     public async Task<bool> CapturePaymentAsync(SezzleHostedCheckoutSettings sezzleHostedCheckoutSettings,
         CapturePaymentRequest capturePaymentRequest)
     {
-        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/v2/payment/{capturePaymentRequest.Order.AuthorizationTransactionId}/capture";
+        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/order/{capturePaymentRequest.Order.AuthorizationTransactionId}/capture";
         var stringBuilder = new StringBuilder();
 
         if (_showLogging)
@@ -281,7 +281,7 @@ public class SezzleHttpClient
     public async Task<bool> RefundPaymentAsync(SezzleHostedCheckoutSettings sezzleHostedCheckoutSettings,
         RefundPaymentRequest refundPaymentRequest)
     {
-        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/v2/payment/{refundPaymentRequest.Order.CaptureTransactionId}/refund";
+        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/order/{refundPaymentRequest.Order.CaptureTransactionId}/refund";
         var stringBuilder = new StringBuilder();
 
         if (_showLogging)
@@ -341,7 +341,7 @@ public class SezzleHttpClient
     public async Task<bool> VoidPaymentAsync(SezzleHostedCheckoutSettings sezzleHostedCheckoutSettings,
         VoidPaymentRequest voidPaymentRequest)
     {
-        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/v2/payment/{voidPaymentRequest.Order.AuthorizationTransactionId}/void";
+        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/order/{voidPaymentRequest.Order.AuthorizationTransactionId}/release";
         var stringBuilder = new StringBuilder();
 
         if (_showLogging)
@@ -423,7 +423,7 @@ public class SezzleHttpClient
     private async Task<string> RequestAuthTokenAsync(SezzleHostedCheckoutSettings sezzleHostedCheckoutSettings,
         string cacheKey)
     {
-        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/v2/authentication";
+        var url = $"{GetBaseApi(sezzleHostedCheckoutSettings)}/authentication";
         var obtainAuthTokenRequest = new ObtainAuthTokenRequest
         {
             PublicKey = sezzleHostedCheckoutSettings.PublicKey,
@@ -490,7 +490,7 @@ public class SezzleHttpClient
     {
         var isSandbox = sezzleHostedCheckoutSettings.UseSandbox;
 
-        if (sezzleHostedCheckoutSettings.CountryAPIMode == CountryAPIMode.US)
+        if (sezzleHostedCheckoutSettings.CountryAPIMode == CountryAPIMode.USA_CA)
             return isSandbox ? "https://sandbox.gateway.sezzle.com/v2" : "https://gateway.sezzle.com/v2";
 
         return isSandbox ? "https://sandbox.gateway.sezzle.com/v2" : "https://gateway.sezzle.com/v2";
