@@ -3,6 +3,8 @@
 // - the licence server, which refuses every request with its reason.
 using System.Collections.Concurrent;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace ExampleHost;
@@ -18,14 +20,17 @@ public class SezzleGatewayStandIn(IConfiguration configuration)
     }
 
     private readonly ConcurrentDictionary<string, SezzleOrder> _orders = new();
-    private readonly ConcurrentDictionary<string, DateTime> _tokens = new();
+
+    /// <summary>A token names its expiry and is signed with the merchant's keys, so it holds across restarts.</summary>
+    private string Sign(long expiresTicks) => Convert.ToHexString(SHA256.HashData(
+        Encoding.UTF8.GetBytes($"{configuration["Sezzle:PublicKey"]}:{configuration["Sezzle:PrivateKey"]}:{expiresTicks}")));
 
     private static IResult Error(int status, string code, string message) =>
         Results.Json(new[] { new { code, location = "", message } }, statusCode: status);
 
     private bool Authorized(HttpRequest request) =>
-        request.Headers.Authorization.ToString() is var header && header.StartsWith("Bearer ") &&
-        _tokens.TryGetValue(header[7..], out var expires) && expires > DateTime.UtcNow;
+        request.Headers.Authorization.ToString().Split(' ', '.') is ["Bearer", var ticks, var signature] &&
+        long.TryParse(ticks, out var expires) && expires > DateTime.UtcNow.Ticks && signature == Sign(expires);
 
     private static PriceJson Price(int cents, string currency) => new(cents, currency);
     private record PriceJson(int amount_in_cents, string currency);
@@ -38,9 +43,8 @@ public class SezzleGatewayStandIn(IConfiguration configuration)
         {
             if ((string)body["public_key"] != configuration["Sezzle:PublicKey"] || (string)body["private_key"] != configuration["Sezzle:PrivateKey"])
                 return Error(401, "unauthed", "Invalid public or private key");
-            var token = Guid.NewGuid().ToString("N");
             var expires = DateTime.UtcNow.AddHours(1);
-            _tokens[token] = expires;
+            var token = $"{expires.Ticks}.{Sign(expires.Ticks)}";
             return Results.Json(new { token, expiration_date = expires.ToString("O"), merchant_uuid = configuration["Sezzle:MerchantId"] });
         });
 
