@@ -2,11 +2,8 @@
 // interfaces the plugin calls, over DataStore.
 using System.Collections.Concurrent;
 using System.Linq.Expressions;
-using System.Reflection;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Xml.Linq;
-using Microsoft.AspNetCore.Mvc.Routing;
 using Nop.Core;
 using Nop.Core.Caching;
 using Nop.Core.Configuration;

@@ -8,7 +8,6 @@ using Nop.Core.Domain.Discounts;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
-using Nop.Core.Domain.Stores;
 using Nop.Services.Attributes;
 using Nop.Services.Common;
 using Nop.Services.Configuration;

@@ -1,9 +1,7 @@
 // Stand-in for nopCommerce 4.80's domain entities and settings (Nop.Core.Domain.*): the members the plugin and the example host use; own code.
 using Nop.Core.Configuration;
-using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Domain.Shipping;
-using Nop.Core.Domain.Orders;
 
 namespace Nop.Core.Domain.Catalog
 {
