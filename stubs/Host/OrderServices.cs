@@ -36,6 +36,14 @@ public class PluginHost
         };
     }
 
+    /// <summary>A new instance of the payment method (and widget), with its descriptor, from the given services.</summary>
+    public IPaymentMethod Create(IServiceProvider services)
+    {
+        var method = (IPaymentMethod)ActivatorUtilities.CreateInstance(services, PaymentMethodType);
+        method.PluginDescriptor = Descriptor;
+        return method;
+    }
+
     public IEnumerable<Type> TypesOf<T>() => Assembly.GetTypes().Where(t => typeof(T).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract);
 }
 
@@ -119,9 +127,7 @@ public class OrderServices(DataStore data, PluginHost plugin, IServiceProvider s
     {
         if (!string.Equals(systemName, plugin.Descriptor.SystemName, StringComparison.OrdinalIgnoreCase) || !data.InstalledPlugins.Contains(systemName))
             return Task.FromResult<IPaymentMethod>(null);
-        var method = (IPaymentMethod)ActivatorUtilities.CreateInstance(services, plugin.PaymentMethodType);
-        method.PluginDescriptor = plugin.Descriptor;
-        return Task.FromResult(method);
+        return Task.FromResult(plugin.Create(services));
     }
 
     public bool IsPluginActive(IPaymentMethod paymentMethod) =>

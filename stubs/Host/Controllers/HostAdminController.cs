@@ -11,12 +11,7 @@ namespace ExampleHost.Controllers;
 [Area("Admin")]
 public class HostAdminController(DataStore data, PluginHost plugin, OrderServices orders, IServiceProvider services) : Controller
 {
-    private IPaymentMethod CreatePlugin()
-    {
-        var method = (IPaymentMethod)ActivatorUtilities.CreateInstance(services, plugin.PaymentMethodType);
-        method.PluginDescriptor = plugin.Descriptor;
-        return method;
-    }
+    private IPaymentMethod CreatePlugin() => plugin.Create(services);
 
     [HttpGet("Admin")]
     public IActionResult Index()
