@@ -93,6 +93,7 @@ public class CheckoutTests : HostTest
         Assert.Contains("The order reference is missing.", await GetAsync(handler));
         Assert.Contains("The order reference abc is not valid.", await GetAsync($"{handler}?reference_id=abc"));
 
+        // no order and no Sezzle order UUID stored for the customer
         var unknown = Guid.NewGuid();
         Assert.Contains($"Order {unknown} was not found.", await GetAsync($"{handler}?reference_id={unknown}"));
 
@@ -100,6 +101,11 @@ public class CheckoutTests : HostTest
         Assert.Matches("class=\"sezzle-errors\">\\s*<li>Sezzle Hosted Checkout transaction for order #[0-9a-f-]+ was declined.", declined.Body);
 
         var checkoutUrl = await CheckoutUrlAsync();
+        Clock.Shift = TimeSpan.FromDays(-8);
+        Assert.Contains("Sezzle Hosted Checkout : Order expired!", (await ChooseAsync(checkoutUrl, "approve")).Body);
+        Clock.Shift = TimeSpan.Zero;
+
+        checkoutUrl = await CheckoutUrlAsync();
         Data.Cart[0].Quantity = 3;
         var mismatch = await ChooseAsync(checkoutUrl, "approve");
         Assert.Contains("The order total 149.04 does not match the amount 105.84 approved by Sezzle.", mismatch.Body);
@@ -107,7 +113,7 @@ public class CheckoutTests : HostTest
     }
 
     [Fact]
-    public async Task Return_before_payment_for_an_order_not_placed_is_not_found()
+    public async Task Return_before_payment_is_refused_for_an_order_not_placed_or_of_another_customer()
     {
         await InstallAndConfigureAsync();
         var checkoutUrl = await CheckoutUrlAsync();
@@ -115,6 +121,12 @@ public class CheckoutTests : HostTest
         var (_, body) = await ChooseAsync(checkoutUrl, "approve");
         Assert.Matches("<li>Order [0-9a-f-]+ was not found.</li>", body);
         Assert.Empty(Data.Orders);
+
+        checkoutUrl = await PlaceOrderAsync();
+        LastOrder.CustomerId = 2;
+        (_, body) = await ChooseAsync(checkoutUrl, "approve");
+        Assert.Contains($"<li>Order {LastOrder.OrderGuid} was not found.</li>", body);
+        Assert.Equal(PaymentStatus.Pending, LastOrder.PaymentStatus);
     }
 
     [Fact]

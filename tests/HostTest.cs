@@ -20,6 +20,15 @@ public abstract class HostTest : WebApplicationFactory<Program>
     protected const string Configure = "/Admin/SezzleHostedCheckoutSettings/Configure";
     protected readonly HttpClient Client;
 
+    /// <summary>The Sezzle stand-in's clock; moved back, the authorizations it grants have already run out.</summary>
+    protected class ShiftedClock : TimeProvider
+    {
+        public TimeSpan Shift;
+        public override DateTimeOffset GetUtcNow() => base.GetUtcNow() + Shift;
+    }
+
+    protected readonly ShiftedClock Clock = new();
+
     protected HostTest()
     {
         Client = CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false, HandleCookies = true });
@@ -32,7 +41,7 @@ public abstract class HostTest : WebApplicationFactory<Program>
             ["Proxy:Address"] = "http://localhost/sezzle",
             ["LicenseServer:Address"] = "http://localhost/licence"
         }));
-        builder.ConfigureServices(s => s.ConfigureAll<HttpClientFactoryOptions>(o =>
+        builder.ConfigureServices(s => s.AddSingleton<TimeProvider>(Clock).ConfigureAll<HttpClientFactoryOptions>(o =>
             o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = Server.CreateHandler())));
     }
 

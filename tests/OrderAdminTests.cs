@@ -13,9 +13,14 @@ public class OrderAdminTests : HostTest
     }
 
     [Fact]
-    public async Task Capture_marks_the_order_paid_and_a_second_capture_is_refused()
+    public async Task Capture_is_refused_with_wrong_merchant_keys_marks_the_order_paid_and_a_second_capture_is_refused()
     {
         await AuthorizedOrderAsync();
+        await InstallAndConfigureAsync(("PublicKey", "sz_pub_wrong"));
+        Assert.Contains("Invalid public or private key", await AdminOrderAsync("capture"));
+        Assert.Equal(PaymentStatus.Authorized, LastOrder.PaymentStatus);
+
+        await InstallAndConfigureAsync();
         Assert.Contains("id=\"payment-status\">Paid<", await AdminOrderAsync("capture"));
         Assert.Contains("The amount exceeds what is authorized and not yet captured", await AdminOrderAsync("capture"));
         Assert.Equal(PaymentStatus.Paid, LastOrder.PaymentStatus);

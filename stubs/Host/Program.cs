@@ -35,6 +35,7 @@ var data = DataStore.Load(Path.Combine(contentRoot, "App_Data", "data.json"));
 
 services.AddSingleton(data);
 services.AddSingleton(plugin);
+services.AddSingleton(TimeProvider.System);
 services.AddSingleton<SezzleGatewayStandIn>();
 services.AddSingleton<IStaticCacheManager, StaticCacheManager>();
 services.AddSingleton<IThemeContext, ThemeContext>();

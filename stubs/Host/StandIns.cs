@@ -9,7 +9,7 @@ using System.Text.Json.Nodes;
 
 namespace ExampleHost;
 
-public class SezzleGatewayStandIn(IConfiguration configuration)
+public class SezzleGatewayStandIn(IConfiguration configuration, TimeProvider clock)
 {
     private class SezzleOrder
     {
@@ -138,7 +138,7 @@ public class SezzleGatewayStandIn(IConfiguration configuration)
             if (choice == "cancel")
                 return Results.Redirect(o.CancelUrl);
             o.Approved = choice == "approve";
-            o.Expiration = DateTime.UtcNow.AddDays(7);
+            o.Expiration = clock.GetUtcNow().UtcDateTime.AddDays(7);
             if (o.Approved == true && o.Intent == "CAPTURE")
                 o.Captured = o.Amount;
             return Results.Redirect(o.CompleteUrl);
