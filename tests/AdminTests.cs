@@ -48,7 +48,7 @@ public class AdminTests : HostTest
     }
 
     [Fact]
-    public async Task Saving_keeps_the_private_key_when_empty_rechecks_the_licence_and_honours_store_overrides()
+    public async Task Saving_keeps_the_private_key_when_empty_rechecks_the_licence_refuses_invalid_values_and_honours_store_overrides()
     {
         await InstallAndConfigureAsync(("MerchantId", "shared-merchant"));
         var page = await InstallAndConfigureAsync(("PrivateKey", ""), ("SerialNumber", " SN-1 "));
@@ -57,6 +57,11 @@ public class AdminTests : HostTest
         Assert.Contains("not valid for http://127.0.0.1:5080/", page);
         Assert.Equal("sz_pr_example", (string)Data.Settings.Single(s => s.Name == "sezzlehostedcheckoutsettings.privatekey").Value);
         Assert.Equal("SN-1", (string)Data.Settings.Single(s => s.Name == "sezzlehostedcheckoutsettings.serialnumber").Value);
+
+        var refused = await InstallAndConfigureAsync(("AdditionalFee", "abc"), ("MerchantId", "refused"));
+        Assert.Contains("<li>The value &#x27;abc&#x27; is not valid for Additional fee.</li>", refused);
+        Assert.DoesNotContain("notification-success", refused);
+        Assert.Equal("merchant-0001", (string)Data.Settings.Single(s => s.Name == "sezzlehostedcheckoutsettings.merchantid").Value);
 
         await GetAsync("/Admin/StoreScope/1");
         Assert.Contains("name=\"MerchantId_OverrideForStore\"", await GetAsync(Configure));

@@ -1,5 +1,6 @@
 // Stand-ins for the outside servers the plugin calls, served by the example host:
-// - the Sezzle gateway (API v2, ../shared/SEZZLE-API.md) with its hosted checkout page, in memory;
+// - the Sezzle gateway (API v2: authentication, session, order lookup, capture, refund, release)
+//   with its hosted checkout page, in memory;
 // - the licence server, which refuses every request with its reason.
 using System.Collections.Concurrent;
 using System.Net;
