@@ -513,7 +513,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout
                 throw new ArgumentNullException(nameof(order));
 
             var settings = await _settingService.LoadSettingAsync<SezzleHostedCheckoutSettings>(order.StoreId);
-            if (settings.CreateOrderMode == CreateOrderMode.AfterPayment)
+            if (settings.CreateOrderMode == CreateOrderMode.BeforePayment)
             {
                 return true;
             }

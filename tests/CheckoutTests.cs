@@ -145,7 +145,7 @@ public class CheckoutTests : HostTest
     }
 
     [Fact]
-    public async Task Recurring_payments_are_not_supported_and_repost_is_allowed_after_payment_only()
+    public async Task Recurring_payments_are_not_supported_and_repost_is_allowed_before_payment_only()
     {
         await InstallAndConfigureAsync();
         await PostAsync("/cart/add/5");
@@ -155,10 +155,16 @@ public class CheckoutTests : HostTest
 
         Data.Cart.RemoveAll(i => i.ProductId == 5);
         await InstallAndConfigureAsync(("CreateOrderModeId", "0"));
-        await PlaceOrderAsync();
-        Assert.DoesNotContain("Retry payment", await GetAsync($"/orderdetails/{LastOrder.Id}"));
+        await ChooseAsync(await PlaceOrderAsync(), "decline");
+        Assert.Contains("Retry payment", await GetAsync($"/orderdetails/{LastOrder.Id}"));
         Assert.Contains("Recurring payment not supported", await AdminOrderAsync("cancelrecurring"));
         await InstallAndConfigureAsync(("CreateOrderModeId", "2"));
-        Assert.Contains("Retry payment", await GetAsync($"/orderdetails/{LastOrder.Id}"));
+        Assert.DoesNotContain("Retry payment", await GetAsync($"/orderdetails/{LastOrder.Id}"));
+
+        // the retry in order-before-payment mode sends the browser to a new Sezzle session for the order
+        await InstallAndConfigureAsync(("CreateOrderModeId", "0"));
+        var checkoutUrl = (await PostAsync($"/orderdetails/{LastOrder.Id}/repost")).Headers.Location?.ToString();
+        Assert.Equal($"http://localhost/checkout/completed/{LastOrder.Id}", (await ChooseAsync(checkoutUrl, "approve")).Url);
+        Assert.Equal(PaymentStatus.Authorized, LastOrder.PaymentStatus);
     }
 }
