@@ -13,7 +13,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Infrastructure.Cache
         /// <summary>
         /// Gets the ThemesPath cache key
         /// </summary>
-        public static CacheKey THEMES_PATH_CacheKey => new CacheKey("MelveVo.Themes_Path");
+        public static CacheKey THEMES_PATH_CacheKey => new CacheKey(THEMES_PATH);
 
         public const string THEMES_PATH = "MelveVo.Themes_Path-{0}-{1}";
     }
