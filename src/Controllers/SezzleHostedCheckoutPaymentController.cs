@@ -607,7 +607,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
 
             var attributes = await _genericAttributeService.GetAttributesForEntityAsync(
                 customer.Id,
-                NopCustomerDefaults.SelectedPaymentMethodAttribute);
+                nameof(Customer));
 
             foreach (var attr in attributes)
             {
