@@ -445,6 +445,7 @@ public class SezzleHttpClient
             var response = await _httpClient.PostAsync(url, stringContent);
             var result = await response.Content.ReadAsStringAsync();
             tokenResult = result;
+            response.EnsureSuccessStatusCode();
 
             var authDetails = JsonConvert.DeserializeObject<ObtainAuthTokenResponse>(tokenResult);
             token = authDetails?.Token;
