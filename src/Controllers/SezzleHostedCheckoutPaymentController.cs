@@ -43,8 +43,8 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
         private readonly IWebHelper _webHelper;
         private readonly ILogger _logger;
         private readonly SezzleHttpClient _httpClient;
-        private readonly SezzleHostedCheckoutSettings _sezzleHttpClientSettings;
-        private bool showDebugInfo;
+        private readonly SezzleHostedCheckoutSettings _sezzleHostedCheckoutSettings;
+        private bool _showDebugInfo;
         private readonly ZENDATRALogger _zendatraLogger;
 
         #endregion
@@ -78,8 +78,8 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
             _webHelper = webHelper;
             _logger = logger;
             _httpClient = sezzleHttpClient;
-            _sezzleHttpClientSettings = sezzleHostedCheckoutSettings;
-            showDebugInfo = _sezzleHttpClientSettings.showDebugInfo;
+            _sezzleHostedCheckoutSettings = sezzleHostedCheckoutSettings;
+            _showDebugInfo = _sezzleHostedCheckoutSettings.showDebugInfo;
             _zendatraLogger = zendatraLogger;
         }
 
@@ -89,7 +89,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
 
         private async Task LogDebugInfoAsync(string message)
         {
-            if (showDebugInfo && _zendatraLogger != null)
+            if (_showDebugInfo && _zendatraLogger != null)
             {
                 await _zendatraLogger.LogMessageAsync(message);
             }
@@ -103,7 +103,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
         {
             logDetails ??= message;
 
-            if (showDebugInfo)
+            if (_showDebugInfo)
             {
                 await LogDebugInfoAsync($"{PluginLog.PluginSystemName} : {logDetails}");
             }
@@ -172,7 +172,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
             if (!_orderProcessingService.CanMarkOrderAsPaid(order))
                 return;
 
-            if (_sezzleHttpClientSettings.TransactMode == TransactMode.Authorize)
+            if (_sezzleHostedCheckoutSettings.TransactMode == TransactMode.Authorize)
             {
                 order.AuthorizationTransactionId = sezzleOrder.Uuid;
                 await _orderService.UpdateOrderAsync(order);
@@ -197,7 +197,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                 throw new NopException($"{PluginLog.PluginName} Payment module is not active.");
             }
 
-            if (showDebugInfo)
+            if (_showDebugInfo)
             {
                 await LogDebugInfoAsync($"Orders/ConfirmCallbackHandler () have been invoked. reference_id: {reference_id}");
             }
@@ -234,7 +234,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
         private async Task<IActionResult> CoreConfirmCallbackHandler(string reference_id, Guid orderNumberGuid, Customer customer)
         {
 
-            var store = await _storeContext.GetCurrentStoreAsync(); ;
+            var store = await _storeContext.GetCurrentStoreAsync();
 
             var genericErrorMessage = await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_GenericError);
 
@@ -253,7 +253,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
 
                 if (order.PaymentStatus != PaymentStatus.Pending)
                 {
-                    return RedirectToRoute(PluginRoutes.CheckoutComplete, new { orderId = order?.Id });
+                    return RedirectToRoute(PluginRoutes.CheckoutComplete, new { orderId = order.Id });
                 }
             }
 
@@ -264,7 +264,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                 orderUUId = await _genericAttributeService.GetAttributeAsync<string>(customer, SezzleHostedCheckoutDefaults.OrderUUId, store.Id);
             }
 
-            if (showDebugInfo)
+            if (_showDebugInfo)
             {
                 await LogDebugInfoAsync($"Orders/ConfirmCallbackHandler () current order UUID. value: {orderUUId}");
             }
@@ -322,7 +322,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                     $"Order mismatch refId: {reference_id} sezzle referenceId: {sezzleOrder.ReferenceId} and orderUUID {orderUUId}");
             }
 
-            if (string.IsNullOrWhiteSpace(sezzleOrder.ReferenceId) && showDebugInfo)
+            if (string.IsNullOrWhiteSpace(sezzleOrder.ReferenceId) && _showDebugInfo)
             {
                 await LogDebugInfoAsync(
                     $"Sezzle Hosted Checkout - reference id in sezzle order was empty. orderUUID {orderUUId} Sezzle to check!");
@@ -413,20 +413,20 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                 await MarkOrderAsPaidAsync(order, sezzleOrder);
                 await ClearSezzleSessionSelectionAsync();
 
-                return RedirectToRoute(PluginRoutes.CheckoutComplete, new { orderId = order?.Id });
+                return RedirectToRoute(PluginRoutes.CheckoutComplete, new { orderId = order.Id });
             }
 
             // Create Order
-            if (_sezzleHttpClientSettings.CreateOrderMode == CreateOrderMode.BeforePayment)
+            if (_sezzleHostedCheckoutSettings.CreateOrderMode == CreateOrderMode.BeforePayment)
             {
-                var messageOrderNotFound = await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_OrderNotFound);
-                var messageOrderNotFoundErrorFormat = string.Format(messageOrderNotFound,reference_id);
+                var messageOrderNotFoundFormat = await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_OrderNotFound);
+                var messageOrderNotFound = string.Format(messageOrderNotFoundFormat, reference_id);
 
                 return await HandleErrorAsync(
-                    messageOrderNotFoundErrorFormat,
+                    messageOrderNotFound,
                     null,
                     true,
-                    $"{messageOrderNotFoundErrorFormat} OrderUUID#{orderUUId}");
+                    $"{messageOrderNotFound} OrderUUID#{orderUUId}");
             }
 
             var cart = await _shoppingCartService.GetShoppingCartAsync(customer, ShoppingCartType.ShoppingCart, store.Id);
@@ -442,9 +442,9 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                     $"{messageCartNull} for refId: {reference_id} and orderUUID {orderUUId}");
             }
 
-            var order_total = await _orderTotalCalculationService.GetShoppingCartTotalAsync(cart);
+            var orderTotalResult = await _orderTotalCalculationService.GetShoppingCartTotalAsync(cart);
 
-            if (order_total.shoppingCartTotal == null)
+            if (orderTotalResult.shoppingCartTotal == null)
             {
                 var messageTotalItems = await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_ErrorInGetShoppingCartTotalFormat);
 
@@ -455,13 +455,13 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                     $"{messageTotalItems} for refId: {reference_id} and orderUUID {orderUUId}");
             }
 
-            if (order_total.shoppingCartTotal.Value.ConvertToCents() != orderAmountInCents)
+            if (orderTotalResult.shoppingCartTotal.Value.ConvertToCents() != orderAmountInCents)
             {
                 var messageInvalidAmountFormat = await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_InvalidAmountFormat);
 
                 var messageInvalidAmount = string.Format(
                     messageInvalidAmountFormat,
-                    order_total.shoppingCartTotal.Value, orderAmount);
+                    orderTotalResult.shoppingCartTotal.Value, orderAmount);
 
                 return await HandleErrorAsync(
                     messageInvalidAmount,
@@ -470,7 +470,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                     $"{messageInvalidAmount} for refId: {reference_id} and orderUUID {orderUUId}");
             }
 
-            if (showDebugInfo)
+            if (_showDebugInfo)
             {
                 await LogDebugInfoAsync(
                     "Placing order now"
@@ -505,7 +505,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                     // Clear any payment method data ONLY on success
                     await _orderProcessingService.SetProcessPaymentRequestAsync(null);
 
-                    if (showDebugInfo)
+                    if (_showDebugInfo)
                     {
                         await LogDebugInfoAsync(
                            $"Orders/ConfirmCallbackHandler () order with Id# {placeOrderResult.PlacedOrder.Id} placed. Total: {placeOrderResult.PlacedOrder.OrderTotal}"
@@ -516,32 +516,28 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                     await MarkOrderAsPaidAsync(placeOrderResult.PlacedOrder, sezzleOrder);
                     await ClearSezzleSessionSelectionAsync();
 
-                    return RedirectToRoute(PluginRoutes.CheckoutComplete, new { orderId = placeOrderResult?.PlacedOrder.Id });
+                    return RedirectToRoute(PluginRoutes.CheckoutComplete, new { orderId = placeOrderResult.PlacedOrder.Id });
                 }
 
                 // Handle placement errors
-                var scStringBuilder = new StringBuilder();
+                var stringBuilder = new StringBuilder();
 
-                scStringBuilder.AppendLine($"Sezzle Hosted Checkout caught errors during OrderPlacement process for refId: {reference_id} and orderUUID {orderUUId}");
+                stringBuilder.AppendLine($"Sezzle Hosted Checkout caught errors during OrderPlacement process for refId: {reference_id} and orderUUID {orderUUId}");
 
                 resultModel.Warnings.Add(await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_GenericError));
 
                 foreach (var error in placeOrderResult.Errors)
                 {
-                    resultModel.Warnings.Add($"{string.Format(await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_OrderPlacementErrorFormat), error)}");
+                    resultModel.Warnings.Add(string.Format(await _localizationService.GetResourceAsync(PluginLocalizeResource.SezzleErrorMessage_OrderPlacementErrorFormat), error));
 
-                    scStringBuilder.AppendLine(string.Format("Error placing order: {0}", error));
+                    stringBuilder.AppendLine(string.Format("Error placing order: {0}", error));
                 }
-                if (showDebugInfo)
+                if (_showDebugInfo)
                 {
-                    await LogDebugInfoAsync(scStringBuilder.ToString());
+                    await LogDebugInfoAsync(stringBuilder.ToString());
                 }
 
-                await _logger.ErrorAsync(scStringBuilder.ToString(), null);
-
-                placeOrderResult = null;
-                scStringBuilder = null;
-
+                await _logger.ErrorAsync(stringBuilder.ToString(), null);
 
             }
             catch (Exception ex)
@@ -564,12 +560,12 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
         // Customer canceled the order
         public async Task<IActionResult> CancelCallbackHandler(string reference_id)
         {
-            if (showDebugInfo)
+            if (_showDebugInfo)
             {
                 await LogDebugInfoAsync($"Orders/CancelCallbackHandler () have been invoked. reference_id: {reference_id}");
             }
 
-            if (_sezzleHttpClientSettings.CreateOrderMode == CreateOrderMode.AfterPayment)
+            if (_sezzleHostedCheckoutSettings.CreateOrderMode == CreateOrderMode.AfterPayment)
             {
                 return RedirectToRoute(PluginRoutes.CheckoutPaymentMethod);
             }
@@ -594,7 +590,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
             await ClearSezzleSessionSelectionAsync();
             await _orderProcessingService.CancelOrderAsync(current, true);
 
-            return RedirectToRoute(PluginRoutes.OrderDetails, new { orderId = current?.Id });
+            return RedirectToRoute(PluginRoutes.OrderDetails, new { orderId = current.Id });
         }
 
         #region Private helpers
