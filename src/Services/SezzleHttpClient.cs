@@ -63,7 +63,7 @@ public class SezzleHttpClient
             request.Headers.Add("Sezzle-Idempotency-Key", Guid.NewGuid().ToString());
 
         if (content is not null)
-            request.Content = new StringContent(content, System.Text.Encoding.UTF8, MimeTypes.ApplicationJson);
+            request.Content = new StringContent(content, Encoding.UTF8, MimeTypes.ApplicationJson);
 
         return request;
     }
@@ -186,9 +186,9 @@ public class SezzleHttpClient
                 throw new NopException(error);
             }
 
-            var authDetails = JsonConvert.DeserializeObject<ObtainSessionResponse>(result);
-            var checkoutUrl = authDetails?.OrderDetails?.CheckoutUrl;
-            var sessionUuid = authDetails?.OrderDetails?.Uuid;
+            var sessionDetails = JsonConvert.DeserializeObject<ObtainSessionResponse>(result);
+            var checkoutUrl = sessionDetails?.OrderDetails?.CheckoutUrl;
+            var sessionUuid = sessionDetails?.OrderDetails?.Uuid;
 
             if (_showLogging)
                 stringBuilder.AppendLine($"CheckoutURL: {checkoutUrl} session_uuid: {sessionUuid}");
@@ -244,14 +244,14 @@ public class SezzleHttpClient
             using var request = BuildRequest(HttpMethod.Post, url, token, includeIdempotencyKey: true, content: payload);
 
             var response = await _httpClient.SendAsync(request);
-            var errResult = await response.Content.ReadAsStringAsync();
+            var result = await response.Content.ReadAsStringAsync();
 
             if (_showLogging)
-                stringBuilder.AppendLine($"Response: {errResult}");
+                stringBuilder.AppendLine($"Response: {result}");
 
             if (!response.IsSuccessStatusCode)
             {
-                var error = GetResponseError(response, errResult);
+                var error = GetResponseError(response, result);
                 throw new NopException(error);
             }
 
@@ -304,14 +304,14 @@ public class SezzleHttpClient
             using var request = BuildRequest(HttpMethod.Post, url, token, includeIdempotencyKey: true, content: payload);
 
             var response = await _httpClient.SendAsync(request);
-            var errResult = await response.Content.ReadAsStringAsync();
+            var result = await response.Content.ReadAsStringAsync();
 
             if (_showLogging)
-                stringBuilder.AppendLine($"Response: {errResult}");
+                stringBuilder.AppendLine($"Response: {result}");
 
             if (!response.IsSuccessStatusCode)
             {
-                var error = GetResponseError(response, errResult);
+                var error = GetResponseError(response, result);
                 throw new NopException(error);
             }
 
@@ -364,14 +364,14 @@ public class SezzleHttpClient
             using var request = BuildRequest(HttpMethod.Post, url, token, includeIdempotencyKey: true, content: payload);
 
             var response = await _httpClient.SendAsync(request);
-            var errResult = await response.Content.ReadAsStringAsync();
+            var result = await response.Content.ReadAsStringAsync();
 
             if (_showLogging)
-                stringBuilder.AppendLine($"Response: {errResult}");
+                stringBuilder.AppendLine($"Response: {result}");
 
             if (!response.IsSuccessStatusCode)
             {
-                var error = GetResponseError(response, errResult);
+                var error = GetResponseError(response, result);
 
                 throw new NopException(error);
             }
@@ -441,10 +441,9 @@ public class SezzleHttpClient
         try
         {
             var stringContent = new StringContent(JsonConvert.SerializeObject(obtainAuthTokenRequest),
-                System.Text.Encoding.UTF8, MimeTypes.ApplicationJson);
+                Encoding.UTF8, MimeTypes.ApplicationJson);
             var response = await _httpClient.PostAsync(url, stringContent);
-            var result = await response.Content.ReadAsStringAsync();
-            tokenResult = result;
+            tokenResult = await response.Content.ReadAsStringAsync();
             response.EnsureSuccessStatusCode();
 
             var authDetails = JsonConvert.DeserializeObject<ObtainAuthTokenResponse>(tokenResult);
@@ -503,9 +502,9 @@ public class SezzleHttpClient
     /// <returns>A string containing one or more error messages extracted from the HTTP response. If no error messages are found, returns a default message indicating the status code and reason phrase.</returns>
     private string GetResponseError(HttpResponseMessage httpResponseMessage, string content)
     {
-        var errorEnumerable = GetResponseError(content);
-        if (!string.IsNullOrWhiteSpace(errorEnumerable))
-            return errorEnumerable;
+        var error = GetResponseError(content);
+        if (!string.IsNullOrWhiteSpace(error))
+            return error;
 
         return $"Error ({(int)httpResponseMessage.StatusCode}): {httpResponseMessage.ReasonPhrase}";
     }
