@@ -59,13 +59,13 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
 
             if (widgetZone.Equals(PublicWidgetZones.ContentBefore))
             {
-                var URL = sezzleHostedCheckoutSettings.CountryAPIMode == CountryAPIMode.USA_CA
+                var libraryUrl = sezzleHostedCheckoutSettings.CountryAPIMode == CountryAPIMode.USA_CA
                     ? $"https://widget.sezzle.com/v1/javascript/price-widget?uuid={sezzleHostedCheckoutSettings.MerchantId}"
                     : $"https://widget-cert.sezzle.com/v1/javascript/price-widget?uuid={sezzleHostedCheckoutSettings.MerchantId}";
 
                 var model = new PaymentLibraryModel
                 {
-                    LibraryUrl = URL,
+                    LibraryUrl = libraryUrl,
                     MessageTheme = sezzleHostedCheckoutSettings.PromotionalMessageTheme.ToString(),
                     MessageType = sezzleHostedCheckoutSettings.PromotionalMessageType.ToString(),
                 };
@@ -75,7 +75,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
 
             await DebugMessage($"InvokeAsync Sezzle {widgetZone}");
 
-            var model2 = new PromotionalMessagingInfoModel();
+            var messagingInfoModel = new PromotionalMessagingInfoModel();
 
             if (widgetZone.StartsWith("cart_summary_totals_after"))
             {
@@ -94,16 +94,16 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
                 }
 
                 await DebugMessage($"InvokeAsync Sezzle {widgetZone} - orderTotalResult: {orderTotal}");
-                if((!orderTotal.HasValue) || (orderTotal.HasValue && orderTotal.Value == decimal.Zero))
+                if (!orderTotal.HasValue || orderTotal.Value == decimal.Zero)
                     return Content("");
 
                 if (sezzleHostedCheckoutSettings.MinimumSubTotalAmount.HasValue && orderTotal.Value < sezzleHostedCheckoutSettings.MinimumSubTotalAmount.Value)
                         return Content("");
 
-                model2.PageType = "Cart Total";
-                model2.Amount = orderTotal.Value.ConvertToCents();
+                messagingInfoModel.PageType = "Cart Total";
+                messagingInfoModel.Amount = orderTotal.Value.ConvertToCents();
 
-                return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", model2);
+                return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", messagingInfoModel);
             }
 
             if (additionalData == null)
@@ -113,25 +113,25 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
             {
                 if (additionalData is Nop.Web.Models.Catalog.ProductDetailsModel productModel)
                 {
-                    model2.ProductId = productModel!.Id;
+                    messagingInfoModel.ProductId = productModel.Id;
 
-                    var productPrice = productModel?.ProductPrice?.PriceValue;
+                    var productPrice = productModel.ProductPrice?.PriceValue;
                     if (!productPrice.HasValue || productPrice.Value == decimal.Zero)
                         return Content("");
 
                     if (sezzleHostedCheckoutSettings.MinimumSubTotalAmount.HasValue && productPrice.Value < sezzleHostedCheckoutSettings.MinimumSubTotalAmount.Value)
                             return Content("");
 
-                    if (productModel!.ProductType == Nop.Core.Domain.Catalog.ProductType.GroupedProduct)
+                    if (productModel.ProductType == Nop.Core.Domain.Catalog.ProductType.GroupedProduct)
                         return Content("");
 
                     if (productModel.AssociatedProducts.Any())
                         return Content("");
 
-                    model2.PageType = "Product";
-                    model2.Amount = productPrice.Value.ConvertToCents();
+                    messagingInfoModel.PageType = "Product";
+                    messagingInfoModel.Amount = productPrice.Value.ConvertToCents();
 
-                    return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", model2);
+                    return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", messagingInfoModel);
                 }
 
                 return Content("");
@@ -142,20 +142,20 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Components
 
                 if (additionalData is Nop.Web.Models.Catalog.ProductOverviewModel productOverviewModel)
                 {
-                    var productPrice = productOverviewModel?.ProductPrice?.PriceValue;
+                    var productPrice = productOverviewModel.ProductPrice?.PriceValue;
                     if (!productPrice.HasValue || productPrice.Value == decimal.Zero)
                         return Content("");
 
                     if (sezzleHostedCheckoutSettings.MinimumSubTotalAmount.HasValue && productPrice.Value < sezzleHostedCheckoutSettings.MinimumSubTotalAmount.Value)
                         return Content("");
 
-                    if (productOverviewModel!.ProductType == Nop.Core.Domain.Catalog.ProductType.GroupedProduct)
+                    if (productOverviewModel.ProductType == Nop.Core.Domain.Catalog.ProductType.GroupedProduct)
                         return Content("");
 
-                    model2.PageType = "Product";
-                    model2.Amount = productPrice.Value.ConvertToCents();
+                    messagingInfoModel.PageType = "Product";
+                    messagingInfoModel.Amount = productPrice.Value.ConvertToCents();
 
-                    return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", model2);
+                    return await base.ViewAsync(PluginLog.Folder + "/Views/Components/PromotionalMessagingInfo.cshtml", messagingInfoModel);
                 }
 
                 return Content("");

@@ -172,8 +172,8 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
         foreach (var item in cart)
         {
             var product = await _productService.GetProductByIdAsync(item.ProductId);
-            var ucPrice = (await _shoppingCartService.GetUnitPriceAsync(item, true)).unitPrice;
-            var uPriceInclTax = (await _taxService.GetProductPriceAsync(product, ucPrice, false, await _workContext.GetCurrentCustomerAsync())).price;
+            var unitPrice = (await _shoppingCartService.GetUnitPriceAsync(item, true)).unitPrice;
+            var unitPriceExclTax = (await _taxService.GetProductPriceAsync(product, unitPrice, false, await _workContext.GetCurrentCustomerAsync())).price;
 
             orderItems.Add(new ItemPayload
             {
@@ -182,7 +182,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
                 Quantity = item.Quantity,
                 Price = new PricePayload
                 {
-                    AmountInCents = uPriceInclTax.ConvertToCents(),
+                    AmountInCents = unitPriceExclTax.ConvertToCents(),
                     Currency = currencyCode
                 },
             });
@@ -193,14 +193,12 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
         var attributeValues = _checkoutAttributeParser.ParseAttributeValues(customAttributes);
         if (attributeValues != null)
         {
-            await foreach (var (attribute, enumerable) in attributeValues)
+            await foreach (var (attribute, values) in attributeValues)
             {
-                await using var enumerator2 = enumerable.GetAsyncEnumerator();
-                while (await enumerator2.MoveNextAsync())
+                await foreach (var attributeValue in values)
                 {
-                    var attributeValue = enumerator2.Current;
-                    var cav = await _taxService.GetCheckoutAttributePriceAsync(attribute, attributeValue, false, customer);
-                    if (cav.price != decimal.Zero)
+                    var attributePrice = await _taxService.GetCheckoutAttributePriceAsync(attribute, attributeValue, false, customer);
+                    if (attributePrice.price != decimal.Zero)
                         orderItems.Add(new ItemPayload
                         {
                             Name = string.Format("payment_info_attribute ({0} - {1})", attributeValue.Name, attribute.Name),
@@ -208,7 +206,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
                             Quantity = 1,
                             Price = new PricePayload
                             {
-                                AmountInCents = cav.price.ConvertToCents(),
+                                AmountInCents = attributePrice.price.ConvertToCents(),
                                 Currency = currencyCode
                             }
                         });
@@ -274,9 +272,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
             },
             OrderDetails = new OrderPayload
             {
-                Intent = (_settings.TransactMode == TransactMode.Authorize
-                                            ? ("AUTH")
-                                            : ("CAPTURE")),
+                Intent = _settings.TransactMode == TransactMode.Authorize ? "AUTH" : "CAPTURE",
                 ReferenceId = orderGuid.ToString(),
                 OrderDescription = store.Name,
                 RequiresShippingInfo = requiresShipping,
@@ -302,9 +298,7 @@ public class SezzleHostedCheckoutPaymentViewComponent : NopViewComponent
 
         try
         {
-            var response = await _sezzleHttpClient.GetCheckoutUrlAsync(orderPayload);
-            var checkoutUrl = response.CheckoutUrl;
-            var uuid = response.SessionUuid;
+            var (checkoutUrl, uuid) = await _sezzleHttpClient.GetCheckoutUrlAsync(orderPayload);
             model.CheckoutUrl = checkoutUrl;
             model.TermsOfServiceRequired = _orderSettings.TermsOfServiceOnOrderConfirmPage;
 
