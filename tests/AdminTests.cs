@@ -31,7 +31,7 @@ public class AdminTests : HostTest
         var page = await GetAsync(Configure);
         foreach (var field in new[] { "MerchantId", "PublicKey", "CountryAPIModeId", "UseSandbox", "TransactModeId", "CreateOrderModeId", "SkipPaymentInfo",
                      "AdditionalFee", "AdditionalFeePercentage", "MinimumSubTotalAmount", "EnableOnShoppingCart", "EnableOnProductDetailsPage",
-                     "EnableOnProductBox", "PromotionalMessageThemerId", "PromotionalMessageTypeId", "showDebugInfo", "SerialNumber" })
+                     "EnableOnProductBox", "PromotionalMessageThemeId", "PromotionalMessageTypeId", "showDebugInfo", "SerialNumber" })
             Assert.Contains($"name=\"{field}\"", page);
         Assert.Contains("type=\"password\" id=\"PrivateKey\"", page);
         Assert.Contains("<option selected=\"selected\" value=\"2\">AuthorizeAndCapture</option>", page);

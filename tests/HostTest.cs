@@ -77,7 +77,7 @@ public abstract class HostTest : WebApplicationFactory<Program>
             ["EnableOnShoppingCart"] = "true", ["WidgetZoneShoppingCart"] = "cart_summary_totals_after",
             ["EnableOnProductDetailsPage"] = "true", ["WidgetProductDetailsPage"] = "productdetails_essential_before",
             ["EnableOnProductBox"] = "true", ["WidgetProductBox"] = "productbox_add_info_before",
-            ["PromotionalMessageThemerId"] = "1", ["PromotionalMessageTypeId"] = "1"
+            ["PromotionalMessageThemeId"] = "1", ["PromotionalMessageTypeId"] = "1"
         };
         foreach (var (name, value) in fields)
             form[name] = value;

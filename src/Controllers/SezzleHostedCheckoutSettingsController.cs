@@ -48,7 +48,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
         private readonly TestDataPlugin testDataPlugin;
 
         private readonly ZENDATRALogger zendatraLogger;
-        private bool debugModel;
+        private bool debugMode;
         #endregion
 
         #endregion
@@ -79,7 +79,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
             #region -> Custom
             this.testDataPlugin = testDataPlugin;
 
-            this.debugModel = sezzleHostedCheckoutSettings.showDebugInfo;
+            this.debugMode = sezzleHostedCheckoutSettings.showDebugInfo;
             this.zendatraLogger = zendatraLogger;
             #endregion
         }
@@ -92,7 +92,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
         #region -> Log
         private async Task Log(string message)
         {
-            if (this.debugModel)
+            if (this.debugMode)
             {
                 await this.zendatraLogger.LogMessageAsync(message);
             }
@@ -105,7 +105,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
             List<string> lstWidgetZones = new List<string>();
             try
             {
-                using (XmlTextReader textReader = new XmlTextReader(EngineContext.Current.Resolve<INopFileProvider>().MapPath("~/Plugins/MelveVo.Payments.SezzleHostedCheckout/ZoneList.txt")))
+                using (XmlTextReader textReader = new XmlTextReader(EngineContext.Current.Resolve<INopFileProvider>().MapPath(PluginLog.Folder + "/ZoneList.txt")))
                 {
                     textReader.XmlResolver = null;
                     while (textReader.Read())
@@ -148,9 +148,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
 
         private string GetViewName(string viewName)
         {
-            string strReturn = "~/Plugins/MelveVo.Payments.SezzleHostedCheckout/Views/" + viewName + ".cshtml";
-
-            return strReturn;
+            return PluginLog.Folder + "/Views/" + viewName + ".cshtml";
         }
 
         private async Task RenderActivationForecast()
@@ -207,7 +205,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
                 WidgetZoneShoppingCart = settings.WidgetZoneShoppingCart,
                 WidgetProductDetailsPage = settings.WidgetProductDetailsPage,
                 WidgetProductBox = settings.WidgetProductBox,
-                PromotionalMessageThemerId = (int)settings.PromotionalMessageTheme,
+                PromotionalMessageThemeId = (int)settings.PromotionalMessageTheme,
                 PromotionalMessageThemeValues = await settings.PromotionalMessageTheme.ToSelectListAsync(),
                 PromotionalMessageTypeId = (int)settings.PromotionalMessageType,
                 PromotionalMessageTypeValues = await settings.PromotionalMessageType.ToSelectListAsync(),
@@ -300,7 +298,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Controllers
             settings.WidgetZoneShoppingCart = model.WidgetZoneShoppingCart;
             settings.WidgetProductDetailsPage = model.WidgetProductDetailsPage;
             settings.WidgetProductBox = model.WidgetProductBox;
-            settings.PromotionalMessageTheme = (PromotionalMessageTheme)model.PromotionalMessageThemerId;
+            settings.PromotionalMessageTheme = (PromotionalMessageTheme)model.PromotionalMessageThemeId;
             settings.PromotionalMessageType = (PromotionalMessageType)model.PromotionalMessageTypeId;
             settings.MinimumSubTotalAmount = model.MinimumSubTotalAmount;
             settings.CreateOrderMode = (CreateOrderMode)model.CreateOrderModeId;

@@ -94,7 +94,7 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Models
 
 
 		[NopResourceDisplayName("Admin.MelveVo.Plugin.Payments.SezzleHostedCheckout.PromotionalMessageTheme")]
-		public int PromotionalMessageThemerId { get; set; }
+		public int PromotionalMessageThemeId { get; set; }
 		public bool PromotionalMessageThemeId_OverrideForStore { get; set; }
 		public SelectList PromotionalMessageThemeValues { get; set; }
 
