@@ -197,12 +197,11 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout
 
             // Add checkout attributes to order
             var checkoutAttributeValues = _checkoutAttributeParser.ParseAttributeValues(order.CheckoutAttributesXml);
-            await foreach (var (checkoutAttribute, checkoutAttributeValues1) in checkoutAttributeValues)
+            await foreach (var (checkoutAttribute, attributeValues) in checkoutAttributeValues)
             {
-                await foreach (var attributeValue in checkoutAttributeValues1)
+                await foreach (var attributeValue in attributeValues)
                 {
-                    var checkedAttributePrice = 0.0M;
-                    checkedAttributePrice = (await _taxService.GetCheckoutAttributePriceAsync(checkoutAttribute, attributeValue, false, customer)).price;
+                    var checkedAttributePrice = (await _taxService.GetCheckoutAttributePriceAsync(checkoutAttribute, attributeValue, false, customer)).price;
 
                     if (checkedAttributePrice == decimal.Zero)
                         continue;

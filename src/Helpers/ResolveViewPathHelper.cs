@@ -17,11 +17,11 @@ namespace MelveVo.Plugin.Payments.SezzleHostedCheckout.Helpers
         public static async Task<string> GetThemesPathAsync(string file)
         {
             var currentThemeName = await EngineContext.Current.Resolve<IThemeContext>().GetWorkingThemeNameAsync();
-            var _cacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
-            var key = _cacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.THEMES_PATH_CacheKey, currentThemeName, file);
-            return await _cacheManager.GetAsync(key, () => {
+            var cacheManager = EngineContext.Current.Resolve<IStaticCacheManager>();
+            var key = cacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.THEMES_PATH_CacheKey, currentThemeName, file);
+            return await cacheManager.GetAsync(key, () => {
 
-                var fileProvider = EngineContext.Current.Resolve<Nop.Core.Infrastructure.INopFileProvider>();
+                var fileProvider = EngineContext.Current.Resolve<INopFileProvider>();
                 var defaultpath = @"Themes/" + currentThemeName + @"//" + file;
                 if (!fileProvider.FileExists(fileProvider.MapPath(defaultpath)))
                 {

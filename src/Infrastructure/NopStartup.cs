@@ -19,7 +19,7 @@ public class NopStartup : INopStartup
     {
         services.AddHttpClient<SezzleHttpClient>().WithProxy();
         services.AddScoped<TestDataPlugin>();
-        services.AddScoped<ZENDATRALogger>(serivceprovider => new ZENDATRALogger(isActivated: true));
+        services.AddScoped<ZENDATRALogger>(serviceProvider => new ZENDATRALogger(isActivated: true));
     }
 
     public void Configure(IApplicationBuilder application)
